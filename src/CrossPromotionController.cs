@@ -318,6 +318,10 @@ public class CrossPromotionController : MonoBehaviour
 
     void DisableAllButtons()
     {
+        iconCrossPromotionTop.GetComponent<UIButton>().enabled = false;
+        iconCrossPromotionMid.GetComponent<UIButton>().enabled = false;
+        iconCrossPromotionBot.GetComponent<UIButton>().enabled = false;
+        LabCave.Bridge.OnProductViewDismissed += OnProductViewDismissed;
     }
 
     public void SaveTextureInDisk(Texture2D texture, int index)

@@ -122,6 +122,7 @@ public class EnemyBehaviour : MonoBehaviour
         NotificationCenter.defaultCenter.addListener(new OnNotificationDelegate(OnTouchedScreenAccel), NotificationType.OnTouchedScreenAccel);
         NotificationCenter.defaultCenter.addListener(new OnNotificationDelegate(OnSpeedUp), NotificationType.OnSpeedUp);
         NotificationCenter.defaultCenter.addListener(new OnNotificationDelegate(OnPlayerDestroyed), NotificationType.OnPlayerDestroyed);
+        NotificationCenter.defaultCenter.addListener(new OnNotificationDelegate(OnPlayerHitFromBack), NotificationType.OnPlayerHitFromBack);
     }
 
     // remove the listeners
@@ -130,6 +131,7 @@ public class EnemyBehaviour : MonoBehaviour
         NotificationCenter.defaultCenter.removeListener(new OnNotificationDelegate(OnTouchedScreenAccel), NotificationType.OnTouchedScreenAccel);
         NotificationCenter.defaultCenter.removeListener(new OnNotificationDelegate(OnSpeedUp), NotificationType.OnSpeedUp);
         NotificationCenter.defaultCenter.removeListener(new OnNotificationDelegate(OnPlayerDestroyed), NotificationType.OnPlayerDestroyed);
+        NotificationCenter.defaultCenter.removeListener(new OnNotificationDelegate(OnPlayerHitFromBack), NotificationType.OnPlayerHitFromBack);
     }
 
     // late update method

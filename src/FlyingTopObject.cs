@@ -40,8 +40,7 @@ public class FlyingTopObject : MonoBehaviour
 
         GetComponent<Rigidbody>().velocity = new Vector3(0, 0, 0);
         transform.localRotation = originalQuaternion;
-        // Only y is restored. Local x and z always return to 0.
-        transform.localPosition = new Vector3(0, originalPosition.y, 0);
+        transform.localPosition = originalPosition;
         // Gravity is turned off last so the restored piece stays where it was placed.
         rb.useGravity = false;
     }
