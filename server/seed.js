@@ -1,5 +1,6 @@
 // Seeds CrossAndroid once: three rows with show "yes", inserted out of their "order", each with an
-// icon file, and one row with show "no".
+// icon file, and one row with show "no". The files live in this checkout's server/files, so rows
+// whose icons are gone (another checkout seeded the database) are seeded again.
 const fs = require('fs');
 const config = require('./config.json');
 
@@ -19,8 +20,10 @@ const rows = [
 ];
 
 (async () => {
-  const { results } = await call('GET', '/classes/CrossAndroid?limit=1');
-  if (results.length > 0) return console.log('CrossAndroid already seeded');
+  const { results } = await call('GET', '/classes/CrossAndroid');
+  const icons = await Promise.all(results.map(row => fetch(row.icon.url)));
+  if (results.length > 0 && icons.every(icon => icon.ok)) return console.log('CrossAndroid already seeded');
+  for (const row of results) await call('DELETE', `/classes/CrossAndroid/${row.objectId}`);
   for (const row of rows) {
     const file = await call('POST', `/files/${row.icon}`, fs.readFileSync(`${__dirname}/${row.icon}`), 'image/png');
     await call('POST', '/classes/CrossAndroid', JSON.stringify({ ...row, icon: { __type: 'File', name: file.name } }));
