@@ -299,7 +299,7 @@ namespace UnityEngine
         {
             for (Type t = from.GetType(); t != typeof(Object) && t != typeof(object); t = t.BaseType)
                 foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                    if ((f.Attributes & FieldAttributes.NotSerialized) == 0 && (f.IsPublic || f.IsDefined(typeof(SerializeField)) || t.Assembly == typeof(Host).Assembly))
+                    if (!f.IsDefined(typeof(NonSerializedAttribute), false) && (f.IsPublic || f.IsDefined(typeof(SerializeField)) || t.Assembly == typeof(Host).Assembly))
                         f.SetValue(to, CopyValue(f.GetValue(from), map));
         }
 
@@ -313,7 +313,7 @@ namespace UnityEngine
                 return copy;
             }
             Type type = value?.GetType();
-            if (type != null && type.IsClass && (type.Attributes & TypeAttributes.Serializable) != 0 && type.Assembly != typeof(object).Assembly)
+            if (type != null && type.IsClass && type.IsDefined(typeof(SerializableAttribute), false) && type.Assembly != typeof(object).Assembly)
             {
                 object copy = Activator.CreateInstance(type, true);
                 CopyFields(value, copy, map);
