@@ -1,4 +1,6 @@
+using System.Diagnostics;
 using System.Reflection;
+using System.Threading;
 using UnityEngine;
 
 /// <summary>
@@ -130,6 +132,18 @@ public class GameScene
         CrossPromotion.dummyIconsDradaRel = Placeholders(3);
         CrossPromotion.dummyIconsJalviTra = Placeholders(3);
         panel.SetActive(true);
+    }
+
+    // The download takes real time, so the loop runs until the panel shows or 3 s have passed.
+    public void WaitForCrossPromotion()
+    {
+        var clock = Stopwatch.StartNew();
+        do
+        {
+            Host.Step();
+            Thread.Sleep(1);
+        }
+        while (clock.Elapsed.TotalSeconds < 3 && !CrossPromotion.crossPromotion.enabled);
     }
 
     static UITexture Icon(GameObject panel, string name)

@@ -1,8 +1,6 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Threading;
 using UnityEngine;
 
 /// <summary>
@@ -128,7 +126,7 @@ static class Program
     static void CrossPromotion()
     {
         Console.WriteLine("== Cross promotion (data in " + Application.persistentDataPath + ")");
-        WaitForPanel();
+        scene.WaitForCrossPromotion();
         Console.WriteLine(savedAtStart == SingletonPlayerPref.Instance.TimeCrossPromotion ? "  icons shown from disk: the interval has not passed" : "  downloaded from the server and saved");
         ShowPanel();
 
@@ -141,30 +139,18 @@ static class Program
         Host.Reset();
         Environment.SetEnvironmentVariable("PARSE_SERVER_URL", "http://localhost:9/parse");
         scene.BuildCrossPromotion();
-        WaitForPanel();
+        scene.WaitForCrossPromotion();
         ShowPanel();
         string empty = Path.Combine(Path.GetTempPath(), "runner-empty-" + Guid.NewGuid());
         Application.persistentDataPath = empty;
         Console.WriteLine("Restart with the server out of reach and no saved icons:");
         Host.Reset();
         scene.BuildCrossPromotion();
-        WaitForPanel();
+        scene.WaitForCrossPromotion();
         ShowPanel();
         Directory.Delete(empty, true);
         Environment.SetEnvironmentVariable("PARSE_SERVER_URL", null);
         Application.persistentDataPath = null;
-    }
-
-    // The download takes real time, so the loop runs until the panel shows or 3 s have passed.
-    static void WaitForPanel()
-    {
-        var clock = Stopwatch.StartNew();
-        do
-        {
-            Host.Step();
-            Thread.Sleep(1);
-        }
-        while (clock.Elapsed.TotalSeconds < 3 && !scene.CrossPromotion.crossPromotion.enabled);
     }
 
     static void ShowPanel()

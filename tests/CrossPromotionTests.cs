@@ -1,7 +1,5 @@
 using System;
-using System.Diagnostics;
 using System.IO;
-using System.Threading;
 using UnityEngine;
 using Xunit;
 
@@ -10,19 +8,13 @@ public class CrossPromotionTests : SceneTest
 {
     const string OutOfReach = "http://localhost:9/parse";
 
-    // A new start of the panel; the download takes real time, so it waits until the panel shows or 3 s pass.
+    // A new start of the panel.
     CrossPromotionController StartPanel(string serverUrl = null)
     {
         Host.Reset();
         Environment.SetEnvironmentVariable("PARSE_SERVER_URL", serverUrl);
         scene.BuildCrossPromotion();
-        var clock = Stopwatch.StartNew();
-        do
-        {
-            Host.Step();
-            Thread.Sleep(1);
-        }
-        while (clock.Elapsed.TotalSeconds < 3 && !scene.CrossPromotion.crossPromotion.enabled);
+        scene.WaitForCrossPromotion();
         return scene.CrossPromotion;
     }
 
