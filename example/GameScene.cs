@@ -186,6 +186,7 @@ public class GameScene
         Rigidbody body = roof.AddComponent<Rigidbody>();
         body.useGravity = false;
         body.constraints = RigidbodyConstraints.FreezeAll;
+        body.isKinematic = true;
         Roof = roof.AddComponent<FlyingTopObject>();
 
         foreach (GameObject root in new[] { camera, pickup, hud, truck }) root.SetActive(true);

@@ -212,6 +212,6 @@ static class Program
         Console.WriteLine($"  Destroy: thrown to {roof.localPosition}, velocity {roof.GetComponent<Rigidbody>().velocity}");
         scene.Roof.Reset(RigidbodyConstraints.FreezeAll);
         Steps(25);
-        Console.WriteLine($"  Reset: back at {roof.localPosition}, velocity {roof.GetComponent<Rigidbody>().velocity}, gravity {roof.GetComponent<Rigidbody>().useGravity}");
+        Console.WriteLine($"  Reset: back at {roof.localPosition}, velocity {roof.GetComponent<Rigidbody>().velocity}, gravity {roof.GetComponent<Rigidbody>().useGravity}, kinematic {roof.GetComponent<Rigidbody>().isKinematic}");
     }
 }

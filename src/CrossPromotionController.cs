@@ -173,12 +173,14 @@ public class CrossPromotionController : MonoBehaviour
                         WWW webResource = new WWW(image.Url.ToString());
                         yield return webResource;
 
-                        // Icons that fail to load are skipped, so the count can fall below the
-                        // number of rows.
-                        if (webResource.texture != null)
+                        // Icons that fail to download or are no image are skipped, so the count
+                        // can fall below the number of rows.
+                        Texture2D icon = new Texture2D(2, 2);
+                        if (webResource.error == null && icon.LoadImage(webResource.bytes))
                         {
-                            iconsCrossPromotion.Add(webResource.texture);
+                            iconsCrossPromotion.Add(icon);
                         }
+                        webResource.Dispose();
                     }
 
                     // Only exactly three loaded icons are shown and cached; with more or fewer,

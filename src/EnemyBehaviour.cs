@@ -182,7 +182,7 @@ public class EnemyBehaviour : MonoBehaviour
                         }
                         else
                         {
-                            MaxSpeed = EditableTouchSpeed;
+                            EditableTouchSpeed = MaxSpeedLimiter;
                         }
                     }
                     else // if the player releases the screen, the enemy stops accelerating
@@ -407,13 +407,13 @@ public class EnemyBehaviour : MonoBehaviour
 	{
         // enter the destroyed state
         dead = true;
+        // This starts the 3 s countdown to deactivation in FixedUpdate.
+        deadTimeCounter = 0;
 
         // Exploding frees the body to fall and tumble. The animation path below keeps the
         // constraints and gravity unchanged.
         if (EnemyExplodeWhenDead)
         {
-            // This starts the 3 s countdown to deactivation in FixedUpdate.
-            deadTimeCounter = 0;
             Fire.emit = true;
 
             // creates an explosion

@@ -41,7 +41,8 @@ public class FlyingTopObject : MonoBehaviour
         GetComponent<Rigidbody>().velocity = new Vector3(0, 0, 0);
         transform.localRotation = originalQuaternion;
         transform.localPosition = originalPosition;
-        // Gravity is turned off last so the restored piece stays where it was placed.
+        // Gravity and physics are turned off last so the restored piece stays where it was placed.
         rb.useGravity = false;
+        rb.isKinematic = true;
     }
 }

@@ -112,5 +112,6 @@ public class ComponentTests : SceneTest
         Assert.Equal(0, body.velocity.magnitude);
         Assert.Equal(RigidbodyConstraints.FreezeAll, body.constraints);
         Assert.False(body.useGravity);
+        Assert.True(body.isKinematic);
     }
 }

@@ -1,5 +1,8 @@
 using System;
 using System.IO;
+using System.Net.Http;
+using System.Text;
+using System.Text.Json;
 using UnityEngine;
 using Xunit;
 
@@ -38,6 +41,26 @@ public class CrossPromotionTests : SceneTest
         Assert.Equal(new[] { "Promoted Game One", "Promoted Game Two", "Promoted Game Three" }, new[] { prefs.NameIconTopCrossPromotion, prefs.NameIconMidCrossPromotion, prefs.NameIconBotCrossPromotion });
         Assert.Equal(24, prefs.CheckTimeCrossPromotion);
         Assert.InRange(DateTime.UtcNow.Ticks - prefs.TimeCrossPromotion, 0, TimeSpan.TicksPerMinute);
+    }
+
+    [Fact]
+    public void AnIconThatFailsToDownloadIsNeitherShownNorSaved()
+    {
+        using var http = new HttpClient { BaseAddress = new Uri("http://localhost:1337/parse/classes/CrossAndroid/") };
+        http.DefaultRequestHeaders.Add("X-Parse-Application-Id", "YOUR_PARSE_APPLICATION_ID_1");
+        http.DefaultRequestHeaders.Add("X-Parse-Master-Key", "local-master-key");
+        JsonElement row = JsonDocument.Parse(http.GetStringAsync("?where={\"order\":3}").Result).RootElement.GetProperty("results")[0];
+        Action<string> setIcon = name => http.PutAsync(row.GetProperty("objectId").GetString(), new StringContent("{\"icon\":{\"__type\":\"File\",\"name\":\"" + name + "\"}}", Encoding.UTF8, "application/json")).Result.EnsureSuccessStatusCode();
+        setIcon("missing.png");
+        try
+        {
+            Assert.False(StartPanel().crossPromotion.enabled);
+            Assert.False(File.Exists(Path.Combine(Application.persistentDataPath, "iconBot.png")));
+        }
+        finally
+        {
+            setIcon(row.GetProperty("icon").GetProperty("name").GetString());
+        }
     }
 
     [Fact]

@@ -216,6 +216,19 @@ public class EnemyTests : SceneTest
     }
 
     [Fact]
+    public void AReusedEnemyThatDiesAgainStaysForItsDeathAnimation()
+    {
+        EnemyBehaviour runner = SpawnAll(false);
+        runner.ReceiveDamage(15);
+        Steps(152);
+        Assert.False(runner.gameObject.activeSelf);
+        Post(new Notification(NotificationType.OnSpawnEnemy));
+        runner.ReceiveDamage(15);
+        Steps(1);
+        Assert.True(runner.gameObject.activeSelf);
+    }
+
+    [Fact]
     public void OnPlayerDestroyedTheEnemiesIdleAndSlowToAStop()
     {
         EnemyBehaviour enemy = SpawnAll(true);

@@ -124,25 +124,22 @@ namespace UnityEngine
         public byte[] EncodeToPNG() { return png; }
     }
 
-    public class WWW
+    public class WWW : IDisposable
     {
         static readonly HttpClient http = new HttpClient();
-        readonly Task<byte[]> download;
+        Task<byte[]> download;
 
         public WWW(string url) { download = http.GetByteArrayAsync(url); }
 
         public bool isDone { get { return download.IsCompleted; } }
 
-        /// <summary>Null while loading, when the download failed or when it is no PNG.</summary>
-        public Texture2D texture
-        {
-            get
-            {
-                if (!download.IsCompletedSuccessfully) return null;
-                var texture = new Texture2D(2, 2);
-                return texture.LoadImage(download.Result) ? texture : null;
-            }
-        }
+        /// <summary>Null unless the download failed.</summary>
+        public string error { get { return download.IsFaulted ? download.Exception.InnerException.Message : null; } }
+
+        public byte[] bytes { get { return download.IsCompletedSuccessfully ? download.Result : new byte[0]; } }
+
+        /// <summary>Drops the downloaded data; the request can't be read afterwards.</summary>
+        public void Dispose() { download = null; }
     }
 
     public static class Application
