@@ -16,22 +16,22 @@ public class Blink : MonoBehaviour
     IEnumerator BlinkCoroutine()
     {
         // Renderers are collected once, so children added after start never blink.
-        Renderer[] rendererers = gameObject.GetComponentsInChildren<Renderer>();
+        Renderer[] renderers = gameObject.GetComponentsInChildren<Renderer>();
         // Checked only after each off/on pair, so setting zero stops with renderers left visible.
         while (blinkTime > 0f)
         {
             //turn off all renderers
-            for (int i = 0; i < rendererers.Length; i++)
+            for (int i = 0; i < renderers.Length; i++)
             {
-                rendererers[i].enabled = false;
+                renderers[i].enabled = false;
             }
             //suspended for blinkTime
             yield return new WaitForSeconds(blinkTime);
 
             //turn on all renderers
-            for (int i = 0; i < rendererers.Length; i++)
+            for (int i = 0; i < renderers.Length; i++)
             {
-                rendererers[i].enabled = true;
+                renderers[i].enabled = true;
             }
             //suspended for blinkTime
             yield return new WaitForSeconds(blinkTime);
