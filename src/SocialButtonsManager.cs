@@ -9,12 +9,12 @@ public class SocialButtonsManager:MonoBehaviour {
 	public GameObject googlePlusButton;
 
 	/// <summary>
-	/// Android package names, not links; checkPackageInstalled matches replies against them
+	/// Android package names; checkPackageInstalled matches replies against them
 	/// exactly.
 	/// </summary>
-	string facebookURL="com.facebook.katana";
-	string twitterURL="com.twitter.android";
-	string googlePlusURL="com.google.android.apps.plus";
+	string facebookPackageName="com.facebook.katana";
+	string twitterPackageName="com.twitter.android";
+	string googlePlusPackageName="com.google.android.apps.plus";
 	
 	/// <summary>
 	/// Static so the one-time check results are shared by every instance and survive later Starts.
@@ -40,9 +40,9 @@ public class SocialButtonsManager:MonoBehaviour {
 			// The handler is attached before the three requests so no reply arrives without a
 			// listener.
 			Bridge.OnPackageInstalled += checkPackageInstalled;
-			Bridge.CheckIsPackageInstalled(facebookURL);
-			Bridge.CheckIsPackageInstalled(twitterURL);
-			Bridge.CheckIsPackageInstalled(googlePlusURL);
+			Bridge.CheckIsPackageInstalled(facebookPackageName);
+			Bridge.CheckIsPackageInstalled(twitterPackageName);
+			Bridge.CheckIsPackageInstalled(googlePlusPackageName);
 			
 			SocialChecked=true;
 		}
@@ -83,11 +83,11 @@ public class SocialButtonsManager:MonoBehaviour {
 	/// Replies for other package names are ignored.
 	/// </summary>
 	void checkPackageInstalled(string packageName, bool result){
-			if(packageName==facebookURL){
+			if(packageName==facebookPackageName){
 				facebookInstalled=result;
-			}else if(packageName==twitterURL){
+			}else if(packageName==twitterPackageName){
 				twitterInstalled=result;
-			}else if(packageName==googlePlusURL){
+			}else if(packageName==googlePlusPackageName){
 				googlePlusInstalled=result;
 			}
 	}
