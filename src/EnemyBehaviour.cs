@@ -289,10 +289,6 @@ public class EnemyBehaviour : MonoBehaviour
                     // false the timer does not move, and the lerp below keeps a fixed factor.
                     timeForStop += Time.deltaTime * SMOOTH_STOP;
                 }
-                else
-                {
-                    timeForStop = timeForStop;
-                }
                
                 // Once the timer passes TIME_TO_STOP, FinalSpeed is no longer changed here.
                 if (timeForStop < TIME_TO_STOP) // if the timer is above the threshold, the enemy behavior is back to normal
